@@ -31,7 +31,7 @@ public class EmpressThirdPerson : BaseUnityPlugin
     private Camera tpcCamera;
     private GameObject tpcObject;
     /// <summary>
-    /// Set on each entry to third person and written back to the main camera on exit.
+    /// Saved on an entry that finds a main camera, and written back on its exit.
     /// </summary>
     private int originalCullingMask;
 
@@ -175,7 +175,7 @@ public class EmpressThirdPerson : BaseUnityPlugin
         else
         {
             // Restore Camera
-            if (Camera.main)
+            if (Camera.main && tpcObject)
             {
                 Camera.main.cullingMask = originalCullingMask;
             }
@@ -289,10 +289,12 @@ public class EmpressThirdPerson : BaseUnityPlugin
             if (p.rbVelocity.y > 0f)
             {
                 a.SetBool("Jumping", true);
+                a.SetBool("Falling", false);
                 airborne = true;
             }
             else
             {
+                a.SetBool("Jumping", false);
                 a.SetBool("Falling", true);
             }
         }

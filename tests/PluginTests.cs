@@ -103,7 +103,7 @@ public class PluginTests
         Assert.Equal(new[] { "Grabbing", "Crouching", "Crawling", "Moving", "Sprinting", "SprintingImpulse" }, Program.Parameters.Where(animator.GetBool));
         Assert.Equal(1.3f, animator.speed, 0.001f);
 
-        animator.ResetTrigger("SprintingImpulse");
+        animator.SetBool("SprintingImpulse", false);
         Frame();
         Assert.False(animator.GetBool("SprintingImpulse"));
         player.isSprinting = false;
@@ -120,11 +120,11 @@ public class PluginTests
         Frame(KeyCode.X);
         Assert.True(GameObject.Find("EmpressTPC"));
 
-        File.WriteAllText(SettingsFile, File.ReadAllText(SettingsFile).Replace("ToggleKey = X", "ToggleKey = F5").Replace("OffsetZ = 3", "OffsetZ = 4"));
+        File.WriteAllText(SettingsFile, File.ReadAllText(SettingsFile).Replace("ToggleKey = X", "ToggleKey = G").Replace("OffsetZ = 3", "OffsetZ = 4"));
         Program.BuildScene();
         Enter();
         Assert.False(GameObject.Find("EmpressTPC"));
-        Frame(KeyCode.F5);
+        Frame(KeyCode.G);
         Assert.Equal("0.50 1.60 -4.00", Place);
     }
 
@@ -237,7 +237,8 @@ public class PluginTests
         Object.Destroy(GameObject.Find("Main Camera"));
         HUD.instance = null;
         Press();
+        new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>().cullingMask = 5;
         Press();
-        Assert.False(GameObject.Find("EmpressTPC"));
+        Assert.False(GameObject.Find("EmpressTPC") || Camera.main.cullingMask != 5);
     }
 }
