@@ -246,8 +246,7 @@ public class EmpressThirdPerson : BaseUnityPlugin
         Animator a = v.animator;
 
         // 1. TUMBLING (Ragdoll / Knocked down)
-        bool isTumbling = p.isTumbling;
-        if (isTumbling)
+        if (p.isTumbling)
         {
             a.SetBool("Tumbling", true);
             // Counts as moving while tumbling if linear speed is over 1 outside a cart, or spin
@@ -275,7 +274,7 @@ public class EmpressThirdPerson : BaseUnityPlugin
         a.SetBool("Crawling", p.isCrawling || p.isTumbling);
 
         // 4. MOVEMENT
-        bool moving = (!p.isMoving || p.isGrounded) && p.isMoving; // ensures isMoving is true AND grounded
+        bool moving = p.isMoving && p.isGrounded;
         a.SetBool("Moving", moving);
         
         a.SetBool("Sliding", p.isSliding);
@@ -305,7 +304,7 @@ public class EmpressThirdPerson : BaseUnityPlugin
         }
 
         // 6. SPRINTING
-        if (p.isSprinting && !airborne && !isTumbling && !p.isSliding)
+        if (p.isSprinting && !airborne && !p.isTumbling && !p.isSliding)
         {
             // wasSprinting makes SprintingImpulse fire once when a sprint starts; it clears
             // whenever the sprint conditions fail.
