@@ -15,7 +15,7 @@ namespace System.Runtime.CompilerServices
     {
         public readonly int Version;
 
-        public RefSafetyRulesAttribute(int a) => this.Version = a;
+        public RefSafetyRulesAttribute(int version) => this.Version = version;
     }
 
     // Required for 'T?' types to work on .NET Standard 2.1
@@ -28,7 +28,7 @@ namespace System.Runtime.CompilerServices
         /// </summary>
         public readonly byte Flag;
 
-        public NullableContextAttribute(byte a) => Flag = a;
+        public NullableContextAttribute(byte flag) => Flag = flag;
     }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Event | AttributeTargets.Field | AttributeTargets.GenericParameter |
@@ -42,8 +42,8 @@ namespace System.Runtime.CompilerServices
         /// The single-byte form is wrapped in a one-element array, so both constructors fill
         /// NullableFlags the same way.
         /// </summary>
-        public NullableAttribute(byte a) => NullableFlags = new[] { a };
-        public NullableAttribute(byte[] a) => NullableFlags = a;
+        public NullableAttribute(byte flag) => NullableFlags = new[] { flag };
+        public NullableAttribute(byte[] flags) => NullableFlags = flags;
     }
 }
 
